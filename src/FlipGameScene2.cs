@@ -103,6 +103,18 @@ public class FlipGameScene2 : MonoBehaviour
 
     IEnumerator Start()
     {
+        // Caches the pay info that Purchase pays with.
+        UniRx.ObservableWWW.Get("https://api.flipcards.example/v1/alipay/pay?bundle=com.example.family")
+            .Subscribe(
+                (data) =>
+                {
+                    var map = LitJson.JsonMapper.ToObject(data);
+                    if ((int)map["status_code"] == 0)
+                    {
+                        PayInfo.Info = new PayInfo((string)map["result"]["pay_info"]);
+                    }
+                }
+            );
         codeInputField = QcodeTip.transform.FindChild("Image/codeinput").GetComponent<UnityEngine.UI.InputField>();
         UpdateLock();
         boardAll = GameObject.Find("boardall");
@@ -123,7 +135,7 @@ public class FlipGameScene2 : MonoBehaviour
         pageCount = pageInfo["pagecount"].ToInt();
 
         // "textscale" is optional. Without it, the title images use the default divisor of 2.
-        if (pageInfo["textscale"] != null)
+        if (pageInfo.ContainsKey("textscale"))
         {
             textureDecreseSize = pageInfo["textscale"].ToFloat();
         }
