@@ -432,7 +432,6 @@ namespace UnityEngine
 
     public static class Time
     {
-        public static float deltaTime => Frames.step;
         public static float time => Frames.frame * Frames.step;
     }
 

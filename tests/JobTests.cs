@@ -85,8 +85,10 @@ public class JobTests : BookTest
     public void NextAndPrevTurnPages()
     {
         Open();
+        Printed();
         scene.prevButtonPressed();
         Do("wait 1");
+        Assert.DoesNotContain("sound: page", Printed());
         Do("next", "wait 2", "press", "drag -200", "release", "wait 2");
         Printed();
         Do("next", "wait 2.5");
