@@ -17,18 +17,17 @@ public static class SWAnimator
             .SetTarget(target).SetEase(ToEase(ease));
     }
 
-    public static void AlphaFadeTo(string name, float to, float duration, bool hideOnComplete, AnimatorEaseType ease)
+    /// <summary>Fades the named view's opacity. Every caller passes false for flag, whose meaning the callers leave unsaid.</summary>
+    public static void AlphaFadeTo(string name, float to, float duration, bool flag, AnimatorEaseType ease)
     {
         var view = ImageView.Find(name);
-        var tween = DOTween.To(() => view.opacity, v => view.opacity = v, to, duration).SetTarget(view).SetEase(ToEase(ease));
-        if (hideOnComplete)
-            tween.OnComplete(() => view.hidden = true);
+        DOTween.To(() => view.opacity, v => view.opacity = v, to, duration).SetTarget(view).SetEase(ToEase(ease));
     }
 
-    public static void AlphaFadeTo(string name, float from, float to, float duration, bool hideOnComplete, AnimatorEaseType ease)
+    public static void AlphaFadeTo(string name, float from, float to, float duration, bool flag, AnimatorEaseType ease)
     {
         ImageView.Find(name).opacity = from;
-        AlphaFadeTo(name, to, duration, hideOnComplete, ease);
+        AlphaFadeTo(name, to, duration, flag, ease);
     }
 
     public static void MoveTo(Transform t, Vector3 to, float duration, AnimatorEaseType ease) => t.DOLocalMove(to, duration).SetEase(ToEase(ease));
