@@ -326,9 +326,8 @@ public class FlipGameScene2 : MonoBehaviour
                 {
                     bgEnd.SetActive(false);
                     bgEnd.transform.FindChild("star").gameObject.SetActive(true);
-                    currentPage = 0;
                     SWMain.locked = false;
-                    StartCoroutine(moveCard(1, currentPage));
+                    StartCoroutine(moveCard(1, 0));
                 });
             });
         }
@@ -798,13 +797,12 @@ public class FlipGameScene2 : MonoBehaviour
         else if (name == "cover")
         {
             SoundMgr.PlaySound("flipgame/shareAudio/click");
-            currentPage = 0;
             menuState = MenuState.normal;
             menuScrollRect.DOLocalMove(menuStartPos, 0.4f).OnComplete(() =>
             {
                 SWMain.locked = false;
                 stopWordSound();
-                StartCoroutine(moveCard(1, currentPage));
+                StartCoroutine(moveCard(1, 0));
                 menuScrollRect.gameObject.SetActive(false);
             });
         }
@@ -838,13 +836,12 @@ public class FlipGameScene2 : MonoBehaviour
             // up to index 5 ask for the code, and later ones ask for the purchase.
             if (GameObject.Find("cover" + int.Parse(name) + "/lock") == null)
             {
-                currentPage = int.Parse(name);
                 menuState = MenuState.normal;
                 menuScrollRect.DOLocalMove(menuStartPos, 0.4f).OnComplete(() =>
                 {
                     SWMain.locked = false;
                     stopWordSound();
-                    StartCoroutine(moveCard(0, currentPage));
+                    StartCoroutine(moveCard(0, int.Parse(name)));
                     menuScrollRect.gameObject.SetActive(false);
                 });
             }

@@ -159,9 +159,10 @@ public class JobTests : BookTest
         Assert.InRange(goodtip.localScale.x, 0.1f, 0.9f);
         Do("wait 0.6");
         Assert.Equal(Vector3.one, goodtip.localScale);
-        Do("wait 1.5");
+        Do("wait 1.1");
         Assert.False(Shown("bgEnd"));
-        Do("wait 2");
+        Assert.Equal("card_6_a", ImageView.Find("xxx")?.texture?.name);
+        Do("wait 2.4");
         Assert.True(Shown("cover") && Shown("coverButton"));
         Assert.True(ImageView.Find("carda0").hidden);
     }
@@ -175,14 +176,19 @@ public class JobTests : BookTest
         Assert.Contains("sound: left", Printed());
         Assert.Equal(Vector3.zero, scene.menuScrollRect.localPosition);
         Assert.True(SWMain.locked);
-        Do("click 2", "wait 2.5");
+        // The page shown slides out while the other fliptype's board slides in.
+        Do("click 2", "wait 0.3");
+        Assert.Equal("card_1_a", ImageView.Find("xxx")?.texture?.name);
+        Do("wait 2.2");
         Assert.Equal("card_2_a", ImageView.Find("carda1").texture.name);
         Assert.False(Shown("menuScrollRect") || SWMain.locked);
         Do("click menubutton", "wait 0.5", "click menuback", "wait 0.5");
         Assert.Contains("sound: left2", Printed());
         Assert.False(Shown("menuScrollRect") || SWMain.locked);
         Assert.Equal(new Vector3(-1024, 0, 0), scene.menuScrollRect.localPosition);
-        Do("click menubutton", "wait 0.5", "click cover", "wait 2.5");
+        Do("click menubutton", "wait 0.5", "click cover", "wait 0.3");
+        Assert.Equal("card_2_a", ImageView.Find("xxx")?.texture?.name);
+        Do("wait 2.2");
         Assert.True(Shown("cover") && !Shown("menubutton"));
     }
 
