@@ -56,40 +56,40 @@ public class FlipGameScene2 : MonoBehaviour
             // card keeps its previous position.
             if (angle < -80 && index == 0)
             {
-                // carAOffestY is the cover-card centring offset from updateImage. For example, an
+                // cardAOffsetY is the cover-card centring offset from updateImage. For example, an
                 // offset of 16 puts the card at 340.79 - 16 = 324.79.
-                cardA0.localPosition = new Vector3(0, 340.79f - carAOffestY, 0);
+                cardA0.localPosition = new Vector3(0, 340.79f - cardAOffsetY, 0);
             }
             else if (angle > -80 && index == 0)
             {
-                cardA0.localPosition = new Vector3(0, 341.1f - carAOffestY, 0);
+                cardA0.localPosition = new Vector3(0, 341.1f - cardAOffsetY, 0);
                 if (Screen.height == 640 || Screen.height == 750 || Screen.height == 1080)//ipad 4
                 {
-                    cardA0.localPosition = new Vector3(0, 341.8f - carAOffestY, 0);
+                    cardA0.localPosition = new Vector3(0, 341.8f - cardAOffsetY, 0);
                 }
             }
             else if (angle > 80f && index == 1)
             {
-                var offest = 0f;
-                if (carAOffestY != 0)
+                var offset = 0f;
+                if (cardAOffsetY != 0)
                 {
-                    offest = -0.2f;
+                    offset = -0.2f;
                 }
-                cardA1.localPosition = new Vector3(0, 341.3f - carAOffestY + offest, 0);
+                cardA1.localPosition = new Vector3(0, 341.3f - cardAOffsetY + offset, 0);
             }
             else if (angle < 80f && index == 1)
             {
-                var offest = 0f;
-                if (carAOffestY != 0)
+                var offset = 0f;
+                if (cardAOffsetY != 0)
                 {
-                    offest = -0.6f;
+                    offset = -0.6f;
                 }
-                cardA1.localPosition = new Vector3(0, 340.8f - carAOffestY + offest, 0);
+                cardA1.localPosition = new Vector3(0, 340.8f - cardAOffsetY + offset, 0);
             }
         }
     }
 
-    private float textureDecreseSize = 2f;
+    private float textureDecreaseSize = 2f;
 
     void Awake()
     {
@@ -137,7 +137,7 @@ public class FlipGameScene2 : MonoBehaviour
         // "textscale" is optional. Without it, the title images use the default divisor of 2.
         if (pageInfo.ContainsKey("textscale"))
         {
-            textureDecreseSize = pageInfo["textscale"].ToFloat();
+            textureDecreaseSize = pageInfo["textscale"].ToFloat();
         }
 
         yield return StartCoroutine(updateImage());
@@ -268,8 +268,8 @@ public class FlipGameScene2 : MonoBehaviour
     {
         if (animationImages.Count == 0)
             return;
-        ImageView m_animate = ImageView.Find("animate" + pageInfo["fliptype"][currentPage].ToInt());
-        m_animate.PlayImageAnimation(
+        ImageView animate = ImageView.Find("animate" + pageInfo["fliptype"][currentPage].ToInt());
+        animate.PlayImageAnimation(
             animationImages,
             pageInfo["loop"][currentPage]["duration"].ToFloat(),
             pageInfo["loop"][currentPage]["times"].ToInt(),
@@ -428,8 +428,8 @@ public class FlipGameScene2 : MonoBehaviour
             cardA0.SizeToFit(2f);
             // Centres the resized card inside a 512-high slot. For example, a height of 480 gives
             // (512 - 480) / 2 = 16, so y = 341 - 16 = 325.
-            carAOffestY = (512 - cardA0.height) / 2;
-            cardA0.transform.localPosition = new Vector3(0, 341 - carAOffestY, 0);
+            cardAOffsetY = (512 - cardA0.height) / 2;
+            cardA0.transform.localPosition = new Vector3(0, 341 - cardAOffsetY, 0);
 
             SoundMgr.PlaySound("flipgame/" + flipGameFolder + "/title");
         }
@@ -451,13 +451,13 @@ public class FlipGameScene2 : MonoBehaviour
             yield return StartCoroutine(assignTexture("cardc" + flipIndex, "card_" + currentPage + "_c.jpg"));
 
             yield return StartCoroutine(assignTexture("title1_cn", "word_" + currentPage + "_1_cn.png"));
-            ImageView.Find("title1_cn").SizeToFit(textureDecreseSize);
+            ImageView.Find("title1_cn").SizeToFit(textureDecreaseSize);
             yield return StartCoroutine(assignTexture("title1_en", "word_" + currentPage + "_1_en.png"));
-            ImageView.Find("title1_en").SizeToFit(textureDecreseSize);
+            ImageView.Find("title1_en").SizeToFit(textureDecreaseSize);
             yield return StartCoroutine(assignTexture("title2_cn", "word_" + currentPage + "_2_cn.png"));
-            ImageView.Find("title2_cn").SizeToFit(textureDecreseSize);
+            ImageView.Find("title2_cn").SizeToFit(textureDecreaseSize);
             yield return StartCoroutine(assignTexture("title2_en", "word_" + currentPage + "_2_en.png"));
-            ImageView.Find("title2_en").SizeToFit(textureDecreseSize);
+            ImageView.Find("title2_en").SizeToFit(textureDecreaseSize);
 
             // Clearing the list makes loadAnimationImages fetch the new page's frames on the next
             // release.
@@ -528,8 +528,8 @@ public class FlipGameScene2 : MonoBehaviour
     {
         int flipIndex = pageInfo["fliptype"][currentPage].ToInt();
         GameObject.Find("flipboard" + ((flipIndex + 1) % 2)).transform.localScale = Vector3.zero;
-        GameObject currentBoard0 = GameObject.Find("flipboard" + flipIndex);
-        GameObject currentCard = (GameObject)Instantiate(currentBoard0);
+        GameObject currentBoard = GameObject.Find("flipboard" + flipIndex);
+        GameObject currentCard = (GameObject)Instantiate(currentBoard);
         // Renaming the clone's children means ImageView.Find and GameObject.Find, which look up by
         // name, resolve to the live originals rather than the copy.
         currentCard.transform.FindChild("carda" + flipIndex).name = "xxx";
@@ -537,8 +537,8 @@ public class FlipGameScene2 : MonoBehaviour
         currentCard.transform.FindChild("flippart" + flipIndex).FindChild("cardc" + flipIndex).name = "xxx";
         currentCard.transform.FindChild("flippart" + flipIndex).FindChild("shadow" + flipIndex).name = "xxx";
         currentCard.transform.parent = GameObject.Find("boardbg2").transform;
-        currentCard.transform.localPosition = currentBoard0.transform.localPosition;
-        currentBoard0.transform.localScale = Vector3.zero;
+        currentCard.transform.localPosition = currentBoard.transform.localPosition;
+        currentBoard.transform.localScale = Vector3.zero;
 
         // currentPage has to change before updateImage, because updateImage loads assets by
         // currentPage.
@@ -732,7 +732,7 @@ public class FlipGameScene2 : MonoBehaviour
         }
     }
 
-    float carAOffestY = 0f;
+    float cardAOffsetY = 0f;
 
     public GameObject QcodeTip;
     public GameObject purchaseTip;
