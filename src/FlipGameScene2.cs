@@ -206,8 +206,7 @@ public class FlipGameScene2 : MonoBehaviour
         // side wins, its titles are shown and its voice is queued.
         if (pageInfo["fliptype"][currentPage].ToInt() == 0)
         {
-            Vector3 angles = flipPart0.transform.localEulerAngles;
-            if (angles.y < 45)
+            if (flipPart0.transform.localEulerAngles.y < 45)
             {
                 SWAnimator.DoAnimation(this, "angle", 0, 0.3f, AnimatorEaseType.AnimationCurve);
                 showTitles(1);
@@ -369,8 +368,7 @@ public class FlipGameScene2 : MonoBehaviour
         {
             cover.SetActive(false);
             coverButton.SetActive(false);
-            var card = ImageView.Find("carda" + index);
-            card.hidden = false;
+            ImageView.Find("carda" + index).hidden = false;
             if (menuState == MenuState.none)
             {
                 menuState = MenuState.normal;
@@ -398,8 +396,7 @@ public class FlipGameScene2 : MonoBehaviour
             {
                 coverButton.SetActive(true);
             });
-            var card = ImageView.Find("carda" + index);
-            card.hidden = true;
+            ImageView.Find("carda" + index).hidden = true;
 
             if (index == 0)
             {
@@ -439,16 +436,15 @@ public class FlipGameScene2 : MonoBehaviour
             angle = 0;
             GameObject.Find("flippart0").transform.localScale = Vector3.one;
             stopAnimation();
-            int flipIndex = pageInfo["fliptype"][currentPage].ToInt();
-            var cardA = ImageView.Find("carda" + flipIndex);
+            var cardA = ImageView.Find("carda" + index);
             cardA.CreateMaterial();
-            yield return StartCoroutine(assignTexture("carda" + flipIndex, "card_" + currentPage + "_a.jpg"));
+            yield return StartCoroutine(assignTexture("carda" + index, "card_" + currentPage + "_a.jpg"));
             cardA.SizeToFit(2f);
-            ImageView.Find("cardb" + flipIndex).CreateMaterial();
-            yield return StartCoroutine(assignTexture("cardb" + flipIndex, "card_" + currentPage + "_b.jpg"));
+            ImageView.Find("cardb" + index).CreateMaterial();
+            yield return StartCoroutine(assignTexture("cardb" + index, "card_" + currentPage + "_b.jpg"));
 
-            ImageView.Find("cardc" + flipIndex).CreateMaterial();
-            yield return StartCoroutine(assignTexture("cardc" + flipIndex, "card_" + currentPage + "_c.jpg"));
+            ImageView.Find("cardc" + index).CreateMaterial();
+            yield return StartCoroutine(assignTexture("cardc" + index, "card_" + currentPage + "_c.jpg"));
 
             yield return StartCoroutine(assignTexture("title1_cn", "word_" + currentPage + "_1_cn.png"));
             ImageView.Find("title1_cn").SizeToFit(textureDecreaseSize);
@@ -475,7 +471,7 @@ public class FlipGameScene2 : MonoBehaviour
     {
         // The slide button is disabled on the cover, so the cover can only be left through
         // coverButton.
-        Button.Find("slidebutton").buttonEnabled = currentPage == 0 ? false : true;
+        Button.Find("slidebutton").buttonEnabled = currentPage != 0;
     }
     private ArrayList animationImages;
     /// <summary>
@@ -663,8 +659,8 @@ public class FlipGameScene2 : MonoBehaviour
     // 播放指导动画
     IEnumerator playGuideAnimation(int t)
     {
-        UnityEngine.Vector3 topPosition = new Vector3(-14.10913f, 177.7659f, -430.6859f);
-        UnityEngine.Vector3 bottomPosition = new Vector3(-14.10913f, -165.7381f, -430.6859f);
+        Vector3 topPosition = new Vector3(-14.10913f, 177.7659f, -430.6859f);
+        Vector3 bottomPosition = new Vector3(-14.10913f, -165.7381f, -430.6859f);
         // 滑动手指指导
         ImageView.Find("finger").opacity = 1;
         ImageView.Find("finger").transform.localEulerAngles = Vector3.one;
@@ -890,7 +886,7 @@ public class FlipGameScene2 : MonoBehaviour
                 // focus is lost. It is polled every 0.2 s while the tip is open.
                 codeInputField.transform.parent.localPosition = new Vector3(0, 276, 0);
             }
-            else if (!codeInputField.isFocused)
+            else
             {
                 codeInputField.transform.parent.localPosition = new Vector3(0, 0, 0);
             }
