@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Xunit;
 
-public class JobTests : BookTest
+public class ReadingTests : BookTest
 {
     [Fact]
     public void OpeningTheBookShowsTheCover()
